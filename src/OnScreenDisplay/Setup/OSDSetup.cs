@@ -56,7 +56,7 @@ namespace ObveRel
         public void SetupVCRedist()
         {
             ProcessStartInfo _startInfo = new ProcessStartInfo();
-            _startInfo.FileName = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.System), "msiexec.exe");
+            _startInfo.FileName = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.System), "msiexec.exe");
             _startInfo.CreateNoWindow = true;
             _startInfo.RedirectStandardError = true;
             _startInfo.RedirectStandardInput = true;
@@ -71,7 +71,7 @@ namespace ObveRel
         public void StartOSDSetup(int type)
         {
             ProcessStartInfo _startInfo = new ProcessStartInfo();
-            _startInfo.FileName = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.System), "msiexec.exe");
+            _startInfo.FileName = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.System), "msiexec.exe");
             _startInfo.CreateNoWindow = true;
             _startInfo.RedirectStandardError = true;
             _startInfo.RedirectStandardInput = true;
