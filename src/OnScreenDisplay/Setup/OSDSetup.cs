@@ -119,7 +119,7 @@ namespace ObveRel
                 {
                     _form.KillOSDProcess();
                     _form.RemoveRegistryKey();
-                    //for update no need to setup VC++ Redist
+                    //for updata no need to setup VC++ Redist
                     _form.StartOSDSetup(3); //for update
                     return;
                 }
